@@ -63,12 +63,12 @@ internal static class Program
     /// </summary>
     static void MoveDirectoryContents(string sourceDir, string targetDir)
     {
-        DirectoryInfo getDir = new DirectoryInfo(sourceDir);
+        DirectoryInfo source = new DirectoryInfo(sourceDir);
 
-        if (!getDir.Exists)
+        if (!source.Exists)
             throw new DirectoryNotFoundException("Source directory not found: " + sourceDir);
 
-        var dirs = getDir.GetDirectories();
+        var dirs = source.GetDirectories();
 
         foreach (DirectoryInfo dir in dirs)
         {
@@ -77,7 +77,7 @@ internal static class Program
             MoveDirectoryContents(dir.FullName, newDir);
         }
 
-        FileInfo[] files = getDir.GetFiles();
+        FileInfo[] files = source.GetFiles();
 
         foreach (FileInfo file in files)
         {
