@@ -68,21 +68,16 @@ internal static class Program
         if (!source.Exists)
             throw new DirectoryNotFoundException("Source directory not found: " + sourceDir);
 
-        var dirs = source.GetDirectories();
-
-        foreach (DirectoryInfo dir in dirs)
+        foreach (DirectoryInfo dir in source.GetDirectories())
         {
             string newDir = Path.Combine(targetDir, dir.Name);
             Directory.CreateDirectory(newDir);
             MoveDirectoryContents(dir.FullName, newDir);
         }
 
-        FileInfo[] files = source.GetFiles();
-
-        foreach (FileInfo file in files)
+        foreach (FileInfo file in source.GetFiles())
         {
-            string newLoc = Path.Combine(targetDir, file.Name);
-            file.MoveTo(newLoc);
+            file.MoveTo(Path.Combine(targetDir, file.Name));
         }
     }
 
